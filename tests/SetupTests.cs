@@ -126,7 +126,8 @@ namespace TouchServer.SetupApp.Tests
             File.WriteAllText(Path.Combine(this.root, "site", "web.config"), webConfig);
 
             // UpdateTool reads Web.Config and writes web.config: one file on Windows, made one here.
-            symlink("web.config", Path.Combine(this.root, "site", "Web.Config"));
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                symlink("web.config", Path.Combine(this.root, "site", "Web.Config"));
             var config = Directory.CreateDirectory(Path.Combine(this.root, "system32", "inetsrv", "config")).FullName;
             File.WriteAllText(Path.Combine(config, "applicationHost.config"),
                 "<configuration><system.applicationHost><sites>" +
