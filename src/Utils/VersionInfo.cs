@@ -17,7 +17,7 @@ namespace TouchServer.SetupApp.Utils
             const string TouchServerClassIdPath = @"CLSID\{A5F47C1E-7E6F-4A5C-9449-FD0B5119AA1C}\InProcServer32";
             try
             {
-                var serverKey = Registry.ClassesRoot.OpenSubKey(TouchServerClassIdPath);
+                using (var serverKey = Registry.ClassesRoot.OpenSubKey(TouchServerClassIdPath))
                 if(serverKey != null)
                 {
                     // The key's default value holds the DLL path.
@@ -68,9 +68,10 @@ namespace TouchServer.SetupApp.Utils
         {
             // Returns the caption of the first operating system instance, or "Unknown" when the
             // query returns none.
-            ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("Select Caption from Win32_OperatingSystem");
-            foreach (ManagementObject managementObject in managementObjectSearcher.Get())
-                return managementObject["Caption"] as string;
+            using (ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("Select Caption from Win32_OperatingSystem"))
+            using (ManagementObjectCollection managementObjects = managementObjectSearcher.Get())
+                foreach (ManagementObject managementObject in managementObjects)
+                    return managementObject["Caption"] as string;
             return "Unknown";
         }
     }

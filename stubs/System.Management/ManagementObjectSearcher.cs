@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string queryString;
 
@@ -15,16 +15,30 @@ namespace System.Management
             this.queryString = queryString;
         }
 
-        public IEnumerable<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
+            var results = new ManagementObjectCollection();
             if (this.queryString.IndexOf("Win32_OperatingSystem", StringComparison.OrdinalIgnoreCase) < 0)
-                yield break;
+                return results;
 
             const string OsRelease = "/etc/os-release", PrettyName = "PRETTY_NAME=";
             var caption = File.Exists(OsRelease)
                 ? File.ReadLines(OsRelease).Where(line => line.StartsWith(PrettyName)).Select(line => line.Substring(PrettyName.Length).Trim('"')).FirstOrDefault()
                 : null;
-            yield return new ManagementObject(caption ?? Environment.OSVersion.VersionString);
+            results.Add(new ManagementObject(caption ?? Environment.OSVersion.VersionString));
+            return results;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    // Holds no handles here; Dispose is there for the callers' using blocks.
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        public void Dispose()
+        {
         }
     }
 
