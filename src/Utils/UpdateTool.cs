@@ -37,18 +37,18 @@ namespace TouchServer.SetupApp.Utils
                     ExtractArchive(zipArchive, dstFolder);
 
                 // Restore auth mode, which gets overwritten by extracting the update
-                XDocument webConfig2 = XDocument.Load(authenticationPath);
+                XDocument extractedConfig = XDocument.Load(authenticationPath);
                 // On a first install there is no earlier mode, and the archive's own setting is
                 // kept.
                 if (existingConfig)
                 {
-                    webConfig2.Root.Element("system.web")
+                    extractedConfig.Root.Element("system.web")
                         .Element("authentication")
                         .Attribute("mode").Value = authMode;
                 }
 
                 // Save with a lowercase file name
-                webConfig2.Save(Path.Combine(dstFolder, "web.config"));
+                extractedConfig.Save(Path.Combine(dstFolder, "web.config"));
             });
         }
 
