@@ -61,7 +61,7 @@ namespace TouchServer.SetupApp.Tests
         [Fact]
         public async Task CheckForAppUpdateInstallsOnlyANewerVersionAndKeepsTheAuthenticationMode()
         {
-            var site = this.Install(WebConfig("Windows"));
+            var site = this.Install();
             var zip = this.Zip();
             var before = File.ReadAllText(Path.Combine(site, "web.config"));
 
@@ -90,7 +90,7 @@ namespace TouchServer.SetupApp.Tests
         [Fact]
         public void SaveTouchServerWritesTheAddressThatTheViewModelLoads()
         {
-            var site = this.Install(WebConfig("Windows"));
+            var site = this.Install();
 
             new ViewModel.ViewModel { AntServerAddress = "ant.example:9000" }.SaveTouchServer();
 
@@ -113,9 +113,9 @@ namespace TouchServer.SetupApp.Tests
 
         /// <summary>
         /// Writes IIS's configuration with a site of another company before the installation's
-        /// site, and returns the installation's folder.
+        /// site, whose web.config has mode Windows, and returns the installation's folder.
         /// </summary>
-        private string Install(string webConfig)
+        private string Install()
         {
             foreach (var site in new[] { "other", "site" })
             {
@@ -123,7 +123,7 @@ namespace TouchServer.SetupApp.Tests
                 File.Copy(dll, Path.Combine(Directory.CreateDirectory(Path.Combine(this.root, site, "bin")).FullName, "TouchServer.dll"));
             }
 
-            File.WriteAllText(Path.Combine(this.root, "site", "web.config"), webConfig);
+            File.WriteAllText(Path.Combine(this.root, "site", "web.config"), WebConfig("Windows"));
 
             // UpdateTool reads Web.Config and writes web.config: one file on Windows, made one here.
             if (Environment.OSVersion.Platform == PlatformID.Unix)
